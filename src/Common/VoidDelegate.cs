@@ -1,0 +1,5 @@
+namespace Zentevik.GALNENIA.SpeechExec.Common.EventHandling
+{
+    //-------------------------------------------------------------------------
+    public delegate void VoidDelegate();
+}
