@@ -147,7 +147,20 @@ namespace Zentevik.GALNENIA.SpeechExec.DPMPathWatcher
                 String sCheckedPath = value.ToLower();
                 if (DPMPath != sCheckedPath)
                 {
-                    m_sDPMPath = sCheckedPath;
+                    bool bLockWasTaken = false;
+                    try
+                    {
+                        System.Threading.Monitor.Enter(m_syncDPMPath, 
+                                                       ref bLockWasTaken);
+                        m_sDPMPath = sCheckedPath;
+                    }
+                    finally
+                    {
+                        if (bLockWasTaken)
+                        {
+                            System.Threading.Monitor.Exit(m_syncDPMPath);
+                        }
+                    }
                     //manual path changed, reset saved check results
                     PreviousCheck = false;
                 }
@@ -307,13 +320,27 @@ namespace Zentevik.GALNENIA.SpeechExec.DPMPathWatcher
             try
             {
                 VoidDelegate dlgt = (VoidDelegate)result.AsyncState;
-                // EndInvoke rethrows any exception thrown by CheckPath, which is then logged here.
-                dlgt.EndInvoke(result);
+                // EndInvoke rethrows any exception thrown by CheckPath, which is logged here; the
+                // timer is still restarted below, so watching goes on.
+                try
+                {
+                    dlgt.EndInvoke(result);
+                }
+                catch (Exception e)
+                {
+                    Trace.LogError(e);
+                }
                 if (m_syncObj.InvokeRequired)
                 {
                     // PathChecked reads and clears the flag and restarts the timer on the user
                     // interface thread, so the event handlers run there.
                     m_syncObj.Invoke(new VoidDelegate(PathChecked), null);
+                }
+                else
+                {
+                    // The form has no handle (not shown yet, or closed), so there is no thread to
+                    // pass to; the timer raises Elapsed on a pool thread too in this case.
+                    PathChecked();
                 }
             }
             catch (Exception e)

@@ -81,6 +81,23 @@ namespace Zentevik.GALNENIA.SpeechExec.DPMPathWatcher.Tests
 
         //---------------------------------------------------------------------
         [Fact]
+        public void KeepsWatchingBeforeTheFormIsShown()
+        {
+            String sFolder = Path.Combine(m_sRoot, "unshown");
+            using (Form unshown = new Form())
+            {
+                // No handle yet, so the form reports that no invoke is required.
+                m_Watcher.Initialize(sFolder, unshown);
+                m_Watcher.Start();
+                Assert.Equal(0, Wait(1, 2500));
+
+                Directory.CreateDirectory(sFolder);
+                Assert.Equal(1, Wait(1, 5000));
+            }
+        }
+
+        //---------------------------------------------------------------------
+        [Fact]
         public void ChangingDPMPathRearmsOnlyForAnotherFolder()
         {
             String sFolder = Path.Combine(m_sRoot, "first");
