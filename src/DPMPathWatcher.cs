@@ -147,19 +147,9 @@ namespace Zentevik.GALNENIA.SpeechExec.DPMPathWatcher
                 String sCheckedPath = value.ToLower();
                 if (DPMPath != sCheckedPath)
                 {
-                    bool bLockWasTaken = false;
-                    try
+                    lock (m_syncDPMPath)
                     {
-                        System.Threading.Monitor.Enter(m_syncDPMPath, 
-                                                       ref bLockWasTaken);
                         m_sDPMPath = sCheckedPath;
-                    }
-                    finally
-                    {
-                        if (bLockWasTaken)
-                        {
-                            System.Threading.Monitor.Exit(m_syncDPMPath);
-                        }
                     }
                     //manual path changed, reset saved check results
                     PreviousCheck = false;
